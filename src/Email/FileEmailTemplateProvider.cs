@@ -1,4 +1,5 @@
 using System.Text.Json;
+using SyleZo.Core.Common;
 using SyleZo.Core.Exceptions;
 using SyleZo.Core.Logging;
 

@@ -12,6 +12,7 @@ namespace SyleZo.Core.Email;
 /// </summary>
 public partial class MailKitEmailSender : IEmailSender, IDisposable
 {
+    private readonly SmtpOptions _options;
     private readonly IResilienceExecutor? _resilienceExecutor;
     private readonly SemaphoreSlim _semaphore;
     private bool _disposed;
