@@ -78,13 +78,16 @@ public static class CaptchaExtensions
 
         public void Configure(Lazy.Captcha.Core.CaptchaOptions options)
         {
-            // Only type, length, expiry and case handling are copied; the other SDK settings are
-            // not passed to the library here.
+            // Type, length, expiry, case handling and the image size and noise are copied; the
+            // storage key prefix stays with the SDK, which caches the code itself.
             var sdk = _sdkOptions.Value;
             options.CaptchaType = ParseCaptchaType(sdk.Type);
             options.CodeLength = sdk.CodeLength;
             options.ExpirySeconds = sdk.ExpirySeconds;
             options.IgnoreCase = sdk.IgnoreCase;
+            options.ImageOption.Width = sdk.Width;
+            options.ImageOption.Height = sdk.Height;
+            options.ImageOption.InterferenceLineCount = sdk.Noise;
         }
     }
 }
