@@ -159,7 +159,7 @@ public partial class MailKitEmailSender : IEmailSender, IDisposable
         catch (Exception ex)
         {
             Log.Error("[Email] 发送异常: {Message}", ex.Message);
-            return EmailSendResult.Failed(EmailErrorCode.SendFailed, ex.Message, ex);
+            return EmailSendResult.Failed(EmailErrorCode.SendFailed, ex, ex.Message);
         }
         finally
         {
@@ -211,9 +211,9 @@ public partial class MailKitEmailSender : IEmailSender, IDisposable
     {
         var mimeMessage = new MimeMessage();
 
-        // With no explicit sender the user name is used as the From address; if both are null the
-        // empty string is parsed.
-        var fromAddress = message.From?.Address ?? _options.UserName ?? "";
+        // With no explicit sender the configured FromAddress is used, then the user name; if all
+        // are null the empty string is parsed.
+        var fromAddress = message.From?.Address ?? _options.FromAddress ?? _options.UserName ?? "";
         mimeMessage.From.Add(MailboxAddress.Parse(fromAddress));
 
         foreach (var to in message.To)

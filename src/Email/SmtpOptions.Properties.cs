@@ -41,6 +41,11 @@ public partial class SmtpOptions : IConfigurableOptions<SmtpOptions>
     public string Password { get; set; } = string.Empty;
 
     /// <summary>
+    /// 默认发件人地址（邮件未指定 From 时使用，为空时使用用户名）
+    /// </summary>
+    public string? FromAddress { get; set; }
+
+    /// <summary>
     /// 发送超时（秒）
     /// </summary>
     public int TimeoutSeconds { get; set; } = EmailConstants.DefaultTimeoutSeconds;
