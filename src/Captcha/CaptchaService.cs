@@ -74,10 +74,11 @@ internal sealed class CaptchaService : ICaptchaService
             ? string.Equals(cachedCode, code, StringComparison.OrdinalIgnoreCase)
             : string.Equals(cachedCode, code, StringComparison.Ordinal);
 
-        // A mismatch leaves the entry in place, so the same id can be checked again until its
-        // lifetime ends.
+        // A mismatch removes the entry, so each drawn code allows a single guess and a new captcha
+        // must be generated.
         if (!isMatch)
         {
+            await _cache.RemoveAsync(cacheKey, cancellationToken);
             Log.Debug("[Captcha] 校验失败：验证码不匹配, Id={CaptchaId}",
                 captchaId);
             return false;

@@ -75,7 +75,9 @@ public class CaptchaTests
         await cache.SetAsync("captcha:k", "AbC9", TimeSpan.FromMinutes(1));
 
         Assert.False(await captcha.VerifyAsync("k", "AbC8"));
+        Assert.False(await captcha.VerifyAsync("k", "AbC9"));
         Assert.False(await captcha.VerifyAsync("unknown", "AbC9"));
+        await cache.SetAsync("captcha:k", "AbC9", TimeSpan.FromMinutes(1));
         Assert.True(await captcha.VerifyAsync("k", "abc9", destroyOnSuccess: false));
         Assert.True(await captcha.VerifyAsync("k", "ABC9"));
         Assert.False(await captcha.VerifyAsync("k", "AbC9"));
@@ -89,9 +91,11 @@ public class CaptchaTests
     {
         using var provider = Build(configure: o => o.IgnoreCase = false);
         var captcha = provider.GetRequiredService<ICaptchaService>();
-        await provider.GetRequiredService<ICache>().SetAsync("captcha:k", "AbC9", TimeSpan.FromMinutes(1));
+        var cache = provider.GetRequiredService<ICache>();
+        await cache.SetAsync("captcha:k", "AbC9", TimeSpan.FromMinutes(1));
 
         Assert.False(await captcha.VerifyAsync("k", "abc9"));
+        await cache.SetAsync("captcha:k", "AbC9", TimeSpan.FromMinutes(1));
         Assert.True(await captcha.VerifyAsync("k", "AbC9"));
     }
 
