@@ -245,6 +245,13 @@ public partial class MailKitEmailSender : IEmailSender, IDisposable
         }
 
         mimeMessage.Subject = message.Subject ?? "";
+        mimeMessage.XPriority = message.Priority switch
+        {
+            EmailPriority.Low => XMessagePriority.Low,
+            EmailPriority.High => XMessagePriority.High,
+            EmailPriority.Urgent => XMessagePriority.Highest,
+            _ => XMessagePriority.Normal
+        };
 
         var builder = new BodyBuilder();
         // Only one body part is set, HTML or plain text, never both.

@@ -74,6 +74,7 @@ public sealed class SmtpSenderTests : IDisposable
         Assert.Contains("bcc@example.com", mail.Headers["X-Envelope-To"]);
         Assert.Equal("reply@example.com", mail.ReplyTo.Mailboxes.Single().Address);
         Assert.Equal("Report", mail.Subject);
+        Assert.Equal(XMessagePriority.High, mail.XPriority);
         Assert.Equal("<b>Hello</b>", mail.HtmlBody);
         var attachment = Assert.IsType<MimePart>(Assert.Single(mail.Attachments));
         Assert.Equal(("report.pdf", "application/pdf"), (attachment.FileName, attachment.ContentType.MimeType));
