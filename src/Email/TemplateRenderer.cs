@@ -261,7 +261,7 @@ public static class TemplateRenderer
         // GetProperty throws if several properties share the name, as with hidden members in a
         // derived type, while the cached path keeps the last one listed.
         var property = obj.GetType().GetProperty(propertyName);
-        if (property != null)
+        if (property != null && property.GetIndexParameters().Length == 0)
         {
             return property.GetValue(obj);
         }
@@ -276,11 +276,10 @@ public static class TemplateRenderer
     {
         var accessors = new Dictionary<string, PropertyAccessor>();
 
-        // Indexers are included here; calling GetValue on one without arguments throws and is not
-        // caught, unlike the cases below.
+        // Indexers are skipped, because they cannot be read without arguments.
         foreach (var property in type.GetProperties())
         {
-            if (!property.CanRead)
+            if (!property.CanRead || property.GetIndexParameters().Length > 0)
             {
                 continue;
             }
@@ -318,7 +317,7 @@ public static class TemplateRenderer
 
         foreach (var property in obj.GetType().GetProperties())
         {
-            if (property.CanRead)
+            if (property.CanRead && property.GetIndexParameters().Length == 0)
             {
                 // Unlike the cached getter, a throwing property here propagates to the caller of
                 // Render.

@@ -23,6 +23,7 @@ public class TemplateRendererTests
 
         Assert.Equal("Ann in Oslo: 1,234.50 on 2024-03-09", text);
         Assert.Equal("Ann lives in Oslo", TemplateRenderer.Render("{Name} lives in {Home.City}", new Customer("Ann", new Address("Oslo"))));
+        Assert.Equal("2 items", TemplateRenderer.Render("{Count} items", new List<string> { "a", "b" }));
     }
 
     [Fact]
