@@ -60,6 +60,10 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
     /// </summary>
     private readonly Dictionary<string, EmailTemplate> _cache = [];
     private readonly object _cacheLock = new();
+    /// <summary>
+    /// Counts evictions by watcher events, under _cacheLock, so a load that overlaps one is not cached.
+    /// </summary>
+    private long _cacheVersion;
     private readonly FileSystemWatcher? _watcher;
     private bool _disposed;
 
@@ -130,9 +134,9 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
             return true;
         }
 
-        // Events for the same template within the interval are dropped. Given a 100 ms interval, a
-        // second Changed event 40 ms after the first is skipped. Because the cache entry was
-        // already removed by the first event, dropping the second is harmless.
+        // Events for the same template within the interval are not logged again. Given a 100 ms
+        // interval, a second Changed event 40 ms after the first is skipped. The handlers evict the
+        // cache entry before this check, so a skipped event still drops what was cached in between.
         lock (_debounceLock)
         {
             DateTime now = DateTime.UtcNow;
@@ -161,6 +165,14 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
         {
             string templateId = Path.GetFileNameWithoutExtension(e.FullPath);
 
+            lock (_cacheLock)
+            {
+                // Nothing is reloaded here. Removing the entry means the next GetTemplateAsync
+                // call reads the file again.
+                _ = _cache.Remove(templateId);
+                _cacheVersion++;
+            }
+
             // 防抖检查
             if (!ShouldProcessEvent(templateId))
             {
@@ -169,13 +181,6 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
 
             Log.Debug("[Email] 检测到模板文件变更: TemplateId={TemplateId}, ChangeType={ChangeType}",
                 templateId, e.ChangeType);
-
-            lock (_cacheLock)
-            {
-                // Nothing is reloaded here. Removing the entry means the next GetTemplateAsync
-                // call reads the file again.
-                _ = _cache.Remove(templateId);
-            }
         }
         catch (Exception ex)
         {
@@ -192,17 +197,18 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
         {
             string templateId = Path.GetFileNameWithoutExtension(e.FullPath);
 
+            lock (_cacheLock)
+            {
+                _ = _cache.Remove(templateId);
+                _cacheVersion++;
+            }
+
             if (!ShouldProcessEvent(templateId))
             {
                 return;
             }
 
             Log.Debug("[Email] 检测到模板文件删除: TemplateId={TemplateId}", templateId);
-
-            lock (_cacheLock)
-            {
-                _ = _cache.Remove(templateId);
-            }
         }
         catch (Exception ex)
         {
@@ -227,6 +233,7 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
             {
                 _ = _cache.Remove(oldTemplateId);
                 _ = _cache.Remove(newTemplateId);
+                _cacheVersion++;
             }
         }
         catch (Exception ex)
@@ -244,6 +251,7 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
         }
 
         // 先检查缓存
+        long version;
         lock (_cacheLock)
         {
             // The lock is released before file I/O, so a slow load never blocks readers. Two
@@ -252,6 +260,8 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
             {
                 return cached;
             }
+
+            version = _cacheVersion;
         }
 
         // 从文件加载
@@ -262,7 +272,11 @@ public class FileEmailTemplateProvider : IEmailTemplateProvider, IDisposable
         {
             lock (_cacheLock)
             {
-                _cache[templateId] = template;
+                // A file event during the load may have made it stale; it is then not cached.
+                if (version == _cacheVersion)
+                {
+                    _cache[templateId] = template;
+                }
             }
         }
 

@@ -67,6 +67,20 @@ public sealed class EmailTemplateTests : IDisposable
         }
 
         Assert.Equal("Second", subject);
+
+        // A second edit within the debounce interval, after a reload in between, is picked up too.
+        await Task.Delay(300);
+        Write("live", "Third");
+        await Task.Delay(30);
+        await provider.GetTemplateAsync("live");
+        Write("live", "Fourth");
+        for (var i = 0; i < 20 && subject != "Fourth"; i++)
+        {
+            await Task.Delay(100);
+            subject = (await provider.GetTemplateAsync("live")).Subject;
+        }
+
+        Assert.Equal("Fourth", subject);
     }
 
     [Fact]
