@@ -34,13 +34,13 @@ public partial class SmtpOptions : IConfigurableOptions
         if (options.TimeoutSeconds < 1)
         {
             Log.Warning("[SmtpOptions] 发送超时配置无效 {Timeout}，已重置为默认值 30 秒", options.TimeoutSeconds);
-            options.TimeoutSeconds = 30;
+            options.TimeoutSeconds = EmailConstants.DefaultTimeoutSeconds;
         }
 
         if (options.ConnectTimeoutSeconds < 1)
         {
             Log.Warning("[SmtpOptions] 连接超时配置无效 {Timeout}，已重置为默认值 30 秒", options.ConnectTimeoutSeconds);
-            options.ConnectTimeoutSeconds = 30;
+            options.ConnectTimeoutSeconds = EmailConstants.DefaultConnectTimeoutSeconds;
         }
 
         // Zero is kept for both the retry count and the retry interval; only negative values are
@@ -48,13 +48,13 @@ public partial class SmtpOptions : IConfigurableOptions
         if (options.RetryCount < 0)
         {
             Log.Warning("[SmtpOptions] 重试次数配置无效 {RetryCount}，已重置为默认值 3", options.RetryCount);
-            options.RetryCount = 3;
+            options.RetryCount = EmailConstants.DefaultRetryCount;
         }
 
         if (options.RetryIntervalMs < 0)
         {
             Log.Warning("[SmtpOptions] 重试间隔配置无效 {Interval}，已重置为默认值 1000ms", options.RetryIntervalMs);
-            options.RetryIntervalMs = 1000;
+            options.RetryIntervalMs = EmailConstants.DefaultRetryIntervalMs;
         }
 
         // This runs after the corrections, so it logs the values actually in effect. The password
