@@ -148,8 +148,7 @@ public partial class MailKitEmailSender : IEmailSender, IDisposable
             await _semaphore.WaitAsync(cancellationToken);
             try
             {
-                var result = await ExecuteSendAsync(message, cancellationToken);
-                return result;
+                return await ExecuteSendAsync(message, cancellationToken);
             }
             finally
             {
@@ -185,9 +184,9 @@ public partial class MailKitEmailSender : IEmailSender, IDisposable
 
         // EnableSsl means implicit TLS from connect; otherwise STARTTLS is used only if the server
         // offers it, so the session may remain unencrypted.
-        var options = _options.EnableSsl ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTlsWhenAvailable;
+        var secureSocketOptions = _options.EnableSsl ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTlsWhenAvailable;
 
-        await client.ConnectAsync(_options.Host, _options.Port, options, ct);
+        await client.ConnectAsync(_options.Host, _options.Port, secureSocketOptions, ct);
 
         // Authentication is skipped when no user name is set, for servers that accept anonymous
         // relay.
